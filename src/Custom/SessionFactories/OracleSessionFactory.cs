@@ -1,0 +1,45 @@
+using Pelroza.Exceptions;
+using Pelroza.Properties;
+using System.Data.OleDb;
+using Pelroza.Sessions;
+using System.Data.Odbc;
+using System.Data.OracleClient;
+
+namespace Pelroza.SessionFactories
+{
+    /// <summary>
+    /// Oracle数据库操作管理会话工厂
+    /// </summary>
+    public class OracleSessionFactory : SessionFactory
+    {
+        #region Fields
+
+        private string dataSouece = "";
+        private string user = "";
+        private string password = "";
+
+        #endregion
+
+        #region Initializes
+
+        internal OracleSessionFactory(string DataSource, string UserID, string Password)
+        {
+            this.dataSouece = DataSource;
+            this.user = UserID;
+            this.password = Password;
+        }
+
+        #endregion
+
+        protected override Session CreateSession()
+        {
+            OracleConnectionStringBuilder cstr = new OracleConnectionStringBuilder();
+            cstr.DataSource = dataSouece;
+            cstr.UserID = user;
+            cstr.Password = password;
+
+            OracleSession session = new OracleSession(this, cstr);
+            return session;
+        }
+    }
+}
