@@ -200,6 +200,11 @@ namespace Pelroza.DaoDialects
 
         #endregion
 
+        public string GetSequenceValueSql(Insertion insertion, string seqName)
+        {
+            throw new NotSupportedException();
+        }
+
         public string GetParamerterPrefix()
         {
             return "@";

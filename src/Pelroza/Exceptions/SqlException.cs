@@ -1,0 +1,12 @@
+using System;
+
+namespace Pelroza.Exceptions
+{
+    public class SqlException : Exception
+    {
+        public SqlException(string message)
+            : base(message)
+        {
+        }
+    }
+}
