@@ -220,7 +220,7 @@ namespace Pelroza
             {
                 if (regex.IsMatch(type.FullName))
                 {
-                    string mapFilePath = mapFilesDir + "\\" + type.FullName.Replace(".", "_") + "_mapping.xml";
+                    string mapFilePath = Path.Combine(mapFilesDir, type.FullName.Replace(".", "_") + "_mapping.xml");
                     if (File.Exists(mapFilePath))
                     {
                         AddMapping(businessNamespace, type.Name, type.Name + "Access", mapFilePath);

@@ -47,7 +47,7 @@ namespace Pelroza.Tests
 
         public static readonly string[] SqliteTables = {
             "create table Dept(dept_id integer primary key autoincrement, dept_name varchar(50))",
-            "create table Emp(emp_id integer primary key autoincrement, emp_name varchar(50), dept_id int, manager_id int, salary double, hired datetime)",
+            "create table Emp(emp_id integer primary key autoincrement, emp_name varchar(50), dept_id int, manager_id int, salary double check (salary >= 0), hired datetime)",
             "create table Tag(tag_id varchar(32) primary key, label varchar(50), data blob)",
             "create table Item(item_id int primary key, title varchar(50))",
             "create table IdCounter(table_name varchar(50), id_field varchar(50), next_value int)",

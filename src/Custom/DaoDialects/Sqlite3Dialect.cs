@@ -52,6 +52,11 @@ namespace Pelroza.DaoDialects
                 return "null";
             }
 
+            if (value.GetType() == typeof(DateTime))
+            {
+                return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+            }
+
             string str = DataConverter.To<string>(value);
             str = "'" + str.Replace("'", "''") + "'";
             return str;

@@ -28,6 +28,10 @@ namespace Pelroza.DaoDialects
             {
                 return "null";
             }
+            else if (value.GetType() == typeof(DateTime))
+            {
+                return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
+            }
             else
             {
                 string str = DataConverter.To<string>(value);

@@ -411,6 +411,10 @@ namespace Pelroza
                         {
                             throw new Exception(this.Session.LastError);
                         }
+                        if(this.Session.Excute("update "+dialect.TableFormat(idGenerator.IncTableName)+" set "+dialect.FieldFormat(idGenerator.ValueField)+"="+dialect.FieldFormat(idGenerator.ValueField)+"+1 where "+dialect.FieldFormat(idGenerator.TableField)+"='"+this.Map.TableName + "' and "+dialect.FieldFormat(idGenerator.IdField)+"='"+field.FieldName+"'")<0)
+                        {
+                            throw new Exception(this.Session.LastError);
+                        }
                         TypeChecker.SetPropertyValue(biz,field.PropertyName,incIdObj);
                     }
                     else if(idGeneratorType==typeof(SeqGenerator))
@@ -811,7 +815,11 @@ namespace Pelroza
                         }
                         updateStatement.SetCriterion(deletion.Criterion);
                         IDataParameter[] parameters = null;
-                        updateStatements.Add(updateStatement.ToSql(ref parameters));
+                        string updateSql = updateStatement.ToSql(ref parameters);
+                        if(updateSql!="")
+                        {
+                            updateStatements.Add(updateSql);
+                        }
                         deleteStatements.Add(deletion.ToSql());
                     }
                     

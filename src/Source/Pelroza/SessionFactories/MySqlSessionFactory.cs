@@ -14,7 +14,7 @@ namespace Pelroza.SessionFactories
         {
             if (assemblyFilePath == "" || assemblyFilePath == null)
             {
-                assemblyFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\MySql.Data.dll";
+                assemblyFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "MySql.Data.dll");
             }
             asm = Assembly.LoadFile(assemblyFilePath);
             cnStringArr = new string[] { host, db, uid, pwd };

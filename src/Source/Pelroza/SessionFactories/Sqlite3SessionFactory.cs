@@ -15,7 +15,7 @@ namespace Pelroza.SessionFactories
         {
             if (assemblyFilePath == "" || assemblyFilePath == null)
             {
-                assemblyFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\System.Data.SQLite.DLL";
+                assemblyFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "System.Data.SQLite.dll");
             }
             asm = Assembly.LoadFrom(assemblyFilePath);
             this.dbFilePath = dbFilePath;
