@@ -13,7 +13,7 @@ namespace Pelroza.Tests
         public void ConnectsToSqliteAndMariaDbAndReportsAFailedConnection()
         {
             Assert.Equal(1L, Convert.ToInt64(Db.Sqlite().SessionFactory.GetSession().GetCellData("select 1")));
-            string file = Path.Combine(Path.GetTempPath(), "pelroza-" + Guid.NewGuid().ToString("N") + ".db");
+            string file = Db.NewFile();
             Configer byDefaultProvider = Configer.CreateForSqlite(null, file);
             Assert.Equal(0, byDefaultProvider.SessionFactory.GetSession().Excute("create table T(a int)"));
             Assert.True(File.Exists(file));

@@ -18,10 +18,14 @@ namespace Pelroza.Tests
             get { return AppDomain.CurrentDomain.BaseDirectory; }
         }
 
+        public static string NewFile()
+        {
+            return Path.Combine(Path.GetTempPath(), "pelroza-" + Guid.NewGuid().ToString("N") + ".db");
+        }
+
         public static Configer Sqlite()
         {
-            string file = Path.Combine(Path.GetTempPath(), "pelroza-" + Guid.NewGuid().ToString("N") + ".db");
-            Current = Configer.CreateForSqlite(Path.Combine(OutputDir, "System.Data.SQLite.dll"), file);
+            Current = Configer.CreateForSqlite(Path.Combine(OutputDir, "System.Data.SQLite.dll"), NewFile());
             return Current;
         }
 
