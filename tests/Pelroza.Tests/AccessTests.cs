@@ -93,6 +93,11 @@ namespace Pelroza.Tests
             Assert.Equal(new DateTime(1990, 5, 6, 7, 8, 9), plain.Hired);
             Assert.Null(plain.Dept);
             Assert.Equal("Ann", plain["emp_name"]);
+            TagAccess tags = Access<TagAccess>("Tag");
+            Tag bare = new Tag();
+            bare.Label = "no data";
+            tags.Insert(bare);
+            Assert.Null(tags.Get(bare.Id, false).Data);
 
             Emp related = emps.Get(emp.Id, true);
             Assert.Equal("Ann", related.Name);
@@ -148,6 +153,12 @@ namespace Pelroza.Tests
             updated = emps.Get(emp.Id, false);
             Assert.Equal("Bea", updated.Name);
             Assert.Equal(DBNull.Value, updated["hired"]);
+
+            Emp nameless = NewEmp(null, 1, 0);
+            emps.Insert(nameless);
+            nameless.Salary = 5;
+            Assert.True(emps.Update(nameless, ValueSpecial.SetNull("Name")), emps.LastError);
+            Assert.Equal(5.0, emps.Get(nameless.Id, false).Salary);
         }
 
         [Fact]
@@ -168,7 +179,12 @@ namespace Pelroza.Tests
             cid.Name = "Cy";
             Assert.True(emps.Save(cid), emps.LastError);
             Assert.Equal("Cy", emps.Get(cid.Id, false).Name);
-            Assert.Equal(3, emps.List().Length);
+            Emp nameless = NewEmp(null, cid.DeptId, 0);
+            Assert.True(emps.Save(nameless), emps.LastError);
+            nameless.Salary = 5;
+            Assert.True(emps.Save(nameless), emps.LastError);
+            Assert.Equal(5.0, emps.Get(nameless.Id, false).Salary);
+            Assert.Equal(4, emps.List().Length);
 
             Dept broken = NewDept("Broken");
             Emp bad = NewEmp("Bad", 0, 0);
@@ -177,7 +193,7 @@ namespace Pelroza.Tests
             Assert.False(depts.Save(broken));
             Assert.Contains("constraint", depts.LastError);
             Assert.Equal(2, depts.List().Length);
-            Assert.Equal(3, emps.List().Length);
+            Assert.Equal(4, emps.List().Length);
         }
 
         [Fact]

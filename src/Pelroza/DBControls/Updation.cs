@@ -80,8 +80,10 @@ namespace Pelroza.DBControls
                 object pvalue = Mapping.TypeChecker.GetPropertyValue(business, propertyName);
                 if (!mapping.IsPrimaryKeyExist(propertyName))
                 {
+                    if (pvalue == null && !valueSpecials.IsExist(propertyName))
+                        continue;
                     string valueExpression = "";
-                    Type valueType = pvalue.GetType();
+                    Type valueType = pvalue == null ? null : pvalue.GetType();
 
                     if (valueSpecials.IsExist(propertyName))
                     {

@@ -175,7 +175,7 @@ namespace Pelroza.Mapping
             {
                 return To<string>(value);
             }
-            return value;
+            return value is DBNull ? null : value;
         }
         #endregion
     }
