@@ -49,6 +49,10 @@ namespace Pelroza.Tests
             Assert.True(depts.Insert(dept), depts.LastError);
             Assert.Equal(1, dept.Id);
             Assert.DoesNotContain("dept_id", session.LastSqlList[session.LastSqlList.Count - 2]);
+            session.Excute("create trigger DeptCopy after insert on Dept when new.dept_name = 'HR' begin insert into Dept(dept_name) values('HR copy'); end");
+            Dept hr = NewDept("HR");
+            Assert.True(depts.Insert(hr), depts.LastError);
+            Assert.Equal(2, hr.Id);
 
             TagAccess tags = Access<TagAccess>("Tag");
             Tag tag = new Tag();
@@ -67,6 +71,7 @@ namespace Pelroza.Tests
             second.Title = "second";
             Assert.True(items.Insert(first), items.LastError);
             Assert.True(items.Insert(second), items.LastError);
+            Assert.Contains("from `IdCounter` where", session.LastSqlListString);
             Assert.Equal(new[] { 1, 2 }, items.List().Select(i => i.Id).OrderBy(i => i));
             Assert.Equal(3L, Convert.ToInt64(session.GetCellData("select next_value from IdCounter")));
 
@@ -217,7 +222,9 @@ namespace Pelroza.Tests
             Assert.Equal("HR", depts.List().Single().Name);
             Assert.Equal("Cid", emps.List().Single().Name);
 
-            Open(Maps.EmpWithReports);
+            Open(Maps.EmpFields + @"<set name=""Pairs"" type=""Pair"" key=""Id"" targetKey=""B"" />
+<set name=""Reports"" type=""Emp"" key=""Id"" targetKey=""ManagerId"" /></class></mapping>");
+            Maps.Load(configer, new[] { "create table Pair(a int, b int, c int)" }, "Pair", Maps.Pair);
             depts = Access<DeptAccess>("Dept");
             emps = Access<EmpAccess>("Emp");
             sales = NewDept("Sales");
@@ -226,15 +233,20 @@ namespace Pelroza.Tests
             depts.Insert(hr);
             Emp boss = NewEmp("Boss", sales.Id, 0);
             emps.Insert(boss);
-            emps.Insert(NewEmp("Ann", sales.Id, boss.Id));
+            Emp ann = NewEmp("Ann", sales.Id, boss.Id);
+            emps.Insert(ann);
             Emp helper = NewEmp("Helper", hr.Id, boss.Id);
             emps.Insert(helper);
             emps.Insert(NewEmp("Sub", hr.Id, helper.Id));
-            emps.Insert(NewEmp("Other", hr.Id, 0));
+            Emp other = NewEmp("Other", hr.Id, 0);
+            emps.Insert(other);
+            session.Excute("insert into Pair values(7, " + ann.Id + ", 0)");
+            session.Excute("insert into Pair values(" + ann.Id + ", " + other.Id + ", 0)");
 
             Assert.True(depts.DeleteCascade(sales), depts.LastError);
             Assert.Equal("HR", depts.List().Single().Name);
             Assert.Equal("Other", emps.List().Single().Name);
+            Assert.Equal((long)other.Id, Convert.ToInt64(session.GetCellData("select group_concat(b) from Pair")));
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using Pelroza.DaoDialects;
 using Pelroza.DBControls;
 using Pelroza.DBControls.SqlElements;
@@ -9,23 +11,31 @@ using Xunit;
 
 namespace Pelroza.Tests
 {
-    public class DialectTests
+    /// <summary>
+    /// Runs under a culture that writes dates and decimals in its own way: the SQL must not follow it.
+    /// </summary>
+    public class DialectTests : IDisposable
     {
         private readonly Configer configer;
         private readonly Session session;
+        private readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 
         public DialectTests()
         {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             configer = Db.Sqlite();
-            session = Maps.Load(configer, Maps.SqliteTables, "Dept", Maps.Dept, "Emp", Maps.Emp,
-                "Pair", @"<mapping><class table=""Pair""><id name=""A"" column=""a"" type=""int"" length=""4"" />
-<id name=""B"" column=""b"" type=""int"" length=""4"" /><property name=""C"" column=""c"" type=""int"" length=""4"" /></class></mapping>");
+            session = Maps.Load(configer, Maps.SqliteTables, "Dept", Maps.Dept, "Emp", Maps.Emp, "Pair", Maps.Pair);
             session.Excute("create table Pair(a int, b int, c int)");
             for (int i = 0; i < 7; i++)
             {
                 session.Excute("insert into Pair values(" + i + ", 0, 0)");
                 session.Excute("insert into Emp(emp_name) values('e" + i + "')");
             }
+        }
+
+        public void Dispose()
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
         }
 
         private string Sql(IDaoDialect dialect, string className, bool byName, int page)
@@ -64,6 +74,7 @@ namespace Pelroza.Tests
             for (int i = 0; i < dialects.Length; i++)
             {
                 IDaoDialect dialect = dialects[i];
+                Assert.Equal(dialect is AccessDialect ? "2.5" : "'2.5'", dialect.ValueFormat(2.5));
                 Assert.Equal(nulls[i], dialect.ValueFormat(null));
                 Assert.Equal("null", dialect.ValueFormat(DateTime.MinValue));
                 Assert.Equal("'it''s'", dialect.ValueFormat("it's"));
@@ -84,6 +95,8 @@ namespace Pelroza.Tests
             Assert.Equal("'1990-05-06 07:08:09'", new Sqlite3Dialect().ValueFormat(date));
             Assert.Equal("'1990-05-06 07:08:09'", new MySqlDialect().ValueFormat(date));
             Assert.Equal("to_date('1990-05-06 07:08:09', 'yyyy-mm-dd hh24:mi:ss')", new OracleDialect().ValueFormat(date));
+            Assert.Equal("'05/06/1990 07:08:09'", new MssqlDialect().ValueFormat(date));
+            Assert.Equal("#05/06/1990 07:08:09#", new AccessDialect().ValueFormat(date));
             Assert.Equal(@"'C:\\dir'", new MySqlDialect().ValueFormat(@"C:\dir"));
             Assert.Equal(@"'C:\dir'", new Sqlite3Dialect().ValueFormat(@"C:\dir"));
             Assert.Equal("12", new AccessDialect().ValueFormat(12));
@@ -101,6 +114,12 @@ namespace Pelroza.Tests
                 Sql(new AccessDialect(), "Emp", true, 1));
             Assert.Equal("select top 3 [dept_id],[hired],[emp_id],[manager_id],[emp_name],[salary] from [Emp] where [emp_id] not in ( select top 3 [emp_id] from [Emp])",
                 Sql(new AccessDialect(), "Emp", false, 2));
+            Criterion byEmp = session.CreateCriterion("Emp").AddProjection(Projection.Add("Id"));
+            byEmp.SetGroup("Id");
+            byEmp.SetPaging(3).SetCurrentPage(2);
+            Assert.Equal("select top 3 [emp_id] from [Emp] where [emp_id] not in ( select top 3 [emp_id] from [Emp] group by [emp_id]) group by [emp_id]", byEmp.ToSql());
+            configer.Dialect = new MssqlDialect();
+            Assert.Equal("select top 3 [emp_id] from [Emp] where [emp_id] not in ( select top 3 [emp_id] from [Emp] group by [emp_id] ) group by [emp_id]", byEmp.ToSql());
 
             configer.Dialect = new MssqlDialect();
             Criterion pairs = session.CreateCriterion("Pair").AddOrder(Order.Desc("C")).AddOrder(Order.Asc("A"));

@@ -32,6 +32,10 @@ namespace Pelroza.Tests
         /// <summary>Emp with a set of its reports: the sets form a loop.</summary>
         public const string EmpWithReports = EmpFields + @"<set name=""Reports"" type=""Emp"" key=""Id"" targetKey=""ManagerId"" /></class></mapping>";
 
+        /// <summary>A class with a composite key, which set "Pairs" of Emp reaches through B.</summary>
+        public const string Pair = @"<mapping><class table=""Pair""><id name=""A"" column=""a"" type=""int"" length=""4"" />
+<id name=""B"" column=""b"" type=""int"" length=""4"" /><property name=""C"" column=""c"" type=""int"" length=""4"" /></class></mapping>";
+
         public const string Tag = @"<mapping><class table=""Tag"">
   <id name=""Id"" column=""tag_id"" type=""varchar"" length=""32""><genernator class=""guid"" /></id>
   <property name=""Label"" column=""label"" type=""varchar"" length=""50"" />

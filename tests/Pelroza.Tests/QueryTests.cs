@@ -92,8 +92,10 @@ namespace Pelroza.Tests
                 .AddProjection(Projection.Min("Salary").AS("low")).AddProjection(Projection.Sum("Salary").AS("total"))
                 .AddProjection(Projection.Avg("Salary").AS("mean"));
             totals.SetGroup("DeptId").AddHavingExpression(totals, Restrictions.Custom(Property.Format("sum({0}) > 35", "Salary")));
+            totals.SetPaging(5);
             DataRow hr = session.GetListData(totals.ToSql()).Rows.Cast<DataRow>().Single();
             Assert.Equal(new[] { 2.0, 2, 40, 30, 70, 35 }, hr.ItemArray.Select(Convert.ToDouble));
+            Assert.Equal(1, totals.PagingStruct.TotalRecords);
 
             Criterion join = session.CreateCriterion("Emp").AddProjection(Projection.Add("Name").AS("emp")).AddOrder(Order.Asc("Id"));
             join.AddLeftJoinRelation(session.CreateCriterion("Dept").AddProjection(Projection.Add("Name").AS("dept")))

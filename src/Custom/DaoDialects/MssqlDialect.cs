@@ -53,7 +53,7 @@ namespace Pelroza.DaoDialects
                 return "null";
             }
             
-            string str = DataConverter.To<string>(value);
+            string str = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             str = "'" + str.Replace("'", "''") + "'";
             return str;
         }
@@ -126,6 +126,7 @@ namespace Pelroza.DaoDialects
                 {
                     Field pkFiled = criterion.Map.GetFirstPrimaryKey();
                     string pkName = criterion.GetPrefix() + criterion.Dialect.FieldFormat(pkFiled.FieldName);
+                    string groupStr = sqlQueryStruct.Group == "" ? "" : " " + sqlQueryStruct.Group;
 
                     string sql = String.Format("select top {0} {1} from {2}", paging.PageSize.ToString(), sqlQueryStruct.Select, sqlQueryStruct.From);
                     if (sqlQueryStruct.Where == "")
@@ -146,11 +147,11 @@ namespace Pelroza.DaoDialects
 
                     if (sqlQueryStruct.Order != "")
                     {
-                        sql += " order by " + sqlQueryStruct.Order + ") order by " + sqlQueryStruct.Order;
+                        sql += " order by " + sqlQueryStruct.Order + ")" + groupStr + " order by " + sqlQueryStruct.Order;
                     }
                     else
                     {
-                        sql += ")";
+                        sql += ")" + groupStr;
                     }
 
                     return sql;
@@ -203,6 +204,11 @@ namespace Pelroza.DaoDialects
         public string GetSequenceValueSql(Insertion insertion, string seqName)
         {
             throw new NotSupportedException();
+        }
+
+        public string GetIdentityValueSql(Insertion insertion, string fieldName)
+        {
+            return "select @@identity";
         }
 
         public string GetParamerterPrefix()

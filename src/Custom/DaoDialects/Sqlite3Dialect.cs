@@ -57,7 +57,7 @@ namespace Pelroza.DaoDialects
                 return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "'";
             }
 
-            string str = DataConverter.To<string>(value);
+            string str = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             str = "'" + str.Replace("'", "''") + "'";
             return str;
         }
@@ -140,6 +140,11 @@ namespace Pelroza.DaoDialects
         public string GetSequenceValueSql(Insertion insertion, string seqName)
         {
             throw new NotSupportedException();
+        }
+
+        public string GetIdentityValueSql(Insertion insertion, string fieldName)
+        {
+            return "select last_insert_rowid()";
         }
 
         public string GetParamerterPrefix()

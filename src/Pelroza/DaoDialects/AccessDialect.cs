@@ -38,7 +38,7 @@ namespace Pelroza.DaoDialects
                      || type == typeof(Single))
 
             {
-                return value.ToString();
+                return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (type == typeof(DateTime))
             {
@@ -46,7 +46,7 @@ namespace Pelroza.DaoDialects
                 {
                     return "null";
                 }
-                return "#" + value.ToString() + "#";
+                return "#" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) + "#";
             }
             else
             {
@@ -150,6 +150,7 @@ namespace Pelroza.DaoDialects
                 Field priField = criterion.Map.GetFirstPrimaryKey();
 
                 string priFieldName = criterion.GetPrefix() + criterion.Dialect.FieldFormat(priField.FieldName);
+                string groupStr = sqlStructs.Group == "" ? "" : " " + sqlStructs.Group;
 
                 string sqlStr = string.Format("select top {0} {1} from {2}",
                     pagingStruct.PageSize.ToString(),
@@ -174,14 +175,15 @@ namespace Pelroza.DaoDialects
                 {
                     sqlStr += " where " + sqlStructs.Where;
                 }
+                sqlStr += groupStr;
 
                 if (sqlStructs.Order != "")
                 {
-                    sqlStr += " order by " + sqlStructs.Order + ") order by " + sqlStructs.Order;
+                    sqlStr += " order by " + sqlStructs.Order + ")" + groupStr + " order by " + sqlStructs.Order;
                 }
                 else
                 {
-                    sqlStr += ")";
+                    sqlStr += ")" + groupStr;
                 }
 
                 return sqlStr;
@@ -228,6 +230,15 @@ namespace Pelroza.DaoDialects
         public string GetSequenceValueSql(Insertion insertion, string seqName)
         {
             throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// identity of the last insertion in this connection
+        /// </summary>
+        /// <returns></returns>
+        public string GetIdentityValueSql(Insertion insertion, string fieldName)
+        {
+            return "select @@identity";
         }
 
         /// <summary>

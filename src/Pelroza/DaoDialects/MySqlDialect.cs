@@ -34,7 +34,7 @@ namespace Pelroza.DaoDialects
             }
             else
             {
-                string str = DataConverter.To<string>(value);
+                string str = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
                 str = "'" + str.Replace("\\", "\\\\").Replace("'", "''") + "'";
                 return str;
             }
@@ -88,6 +88,11 @@ namespace Pelroza.DaoDialects
         public string GetSequenceValueSql(Insertion insertion, string seqName)
         {
             throw new NotSupportedException();
+        }
+
+        public string GetIdentityValueSql(Insertion insertion, string fieldName)
+        {
+            return "select last_insert_id()";
         }
 
         public string GetParamerterPrefix()

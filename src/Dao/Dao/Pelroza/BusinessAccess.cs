@@ -400,7 +400,7 @@ namespace Pelroza
                     else if(idGeneratorType==typeof(IncGenerator))
                     {
                         IncGenerator idGenerator = (IncGenerator)field.IdGenerator;
-                        string incSql = "select "+dialect.FieldFormat(idGenerator.ValueField)+" from "+dialect.TableFormat(idGenerator.IncTableName)+"where "+dialect.FieldFormat(idGenerator.TableField)+"='"+this.Map.TableName + "' and "+dialect.FieldFormat(idGenerator.IdField)+"='"+field.FieldName+"'";
+                        string incSql = "select "+dialect.FieldFormat(idGenerator.ValueField)+" from "+dialect.TableFormat(idGenerator.IncTableName)+" where "+dialect.FieldFormat(idGenerator.TableField)+"='"+this.Map.TableName + "' and "+dialect.FieldFormat(idGenerator.IdField)+"='"+field.FieldName+"'";
                         if(isTransaction==false)
                         {
                             this.Session.StartTransaction();
@@ -433,6 +433,11 @@ namespace Pelroza
                         }
                         TypeChecker.SetPropertyValue(biz,field.PropertyName,seqIdObj);
                     }
+                    else if(idGeneratorType==typeof(IdentityGenenator) && isTransaction==false)
+                    {
+                        this.Session.StartTransaction();
+                        isTransaction = true;
+                    }
                 }
                 IDataParameter[] parameters = null;
                 string insertStatement=insertion.ToSql(biz,ref parameters);
@@ -450,14 +455,12 @@ namespace Pelroza
                     Type idGeneratorType = field.IdGenerator.GetType();
                     if(idGeneratorType==typeof(IdentityGenenator))
                     {
-                        Pelroza.DBControls.Criterion criterion = this.Session.CreateCriterion(this.businessClassName);
-                        criterion.AddProjection(Projection.Add(field.PropertyName)).AddOrder(Order.Desc(field.PropertyName));
                         if(isTransaction == false)
                         {
                             this.Session.StartTransaction();
                             isTransaction = true;
                         }
-                        object idSeqObj = this.Session.GetCellData(criterion.ToSql());
+                        object idSeqObj = this.Session.GetCellData(dialect.GetIdentityValueSql(insertion,field.FieldName));
                         if(idSeqObj==null)
                         {
                             throw new Exception(this.Session.LastError);
@@ -707,7 +710,8 @@ namespace Pelroza
             }
         }
         /// <summary>
-        /// Get all the ids be related by source tableClassName and ids,the param store result
+        /// Get all the ids be related by source tableClassName and ids,the param store result;
+        /// the rows of a set whose class has more than one primary key are deleted here by their target key
         /// </summary>
         /// <returns>Return true if success,otherwise,return false and SessionLastError refresh to exception message in system wide</returns>
         private bool GetTableDelIds(string tableClassName,Dictionary<string,UniqueList> delTableIds)
@@ -754,7 +758,13 @@ namespace Pelroza
                     }
                     else
                     {
-                        delTableIds[foreignKey.Type] = ids;
+                        Deletion manyDeletion = this.Session.CreateDeletion(foreignKey.Type);
+                        manyDeletion.Criterion.AddExpression(Restrictions.InRange(foreignKey.TargetKey,ids.ToArray()));
+                        this.Session.Excute(manyDeletion.ToSql());
+                        if(this.Session.IsExistError)
+                        {
+                            return false;
+                        }
                     }
                 }
             }

@@ -63,6 +63,14 @@ namespace Pelroza.DaoDialects
         string GetSequenceValueSql(Insertion insertion , string seqName);
 
         /// <summary>
+        /// Get Sql clause to read the identity value that the session's last insertion generated
+        /// </summary>
+        /// <param name="insertion"></param>
+        /// <param name="fieldName">Field Name of the identity</param>
+        /// <returns></returns>
+        string GetIdentityValueSql(Insertion insertion, string fieldName);
+
+        /// <summary>
         /// Get prefix which followed a field to represent a parameter in ole db or odbc select,insert,update things.
         /// It is stongly reconmmended that all kinds of dialect should inherit from an existing dialect or implement the IDaoDialect
         /// </summary>

@@ -32,7 +32,7 @@ namespace Pelroza.DaoDialects
                 }
                 return "to_date('" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "', 'yyyy-mm-dd hh24:mi:ss')";
             }
-            string returnValue = DataConverter.To<string>(value);
+            string returnValue = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
             returnValue = "'" + returnValue.Replace("'", "''") + "'";
             return returnValue;
         }
@@ -115,6 +115,17 @@ namespace Pelroza.DaoDialects
         public string GetSequenceValueSql(Pelroza.DBControls.Insertion insertion, string seqName)
         {
             return "select " + seqName + ".nextval from dual";
+        }
+
+        /// <summary>
+        /// Oracle的会话没有最后的自增值，取表中最大的值
+        /// </summary>
+        /// <param name="insertion"></param>
+        /// <param name="fieldName"></param>
+        /// <returns></returns>
+        public string GetIdentityValueSql(Pelroza.DBControls.Insertion insertion, string fieldName)
+        {
+            return "select max(" + FieldFormat(fieldName) + ") from " + TableFormat(insertion.Session.SessionFactory.Configer.GetMap(insertion.ClassName).TableName);
         }
 
         /// <summary>
