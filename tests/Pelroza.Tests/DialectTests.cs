@@ -118,10 +118,9 @@ namespace Pelroza.Tests
             byEmp.SetGroup("Id");
             byEmp.SetPaging(3).SetCurrentPage(2);
             Assert.Equal("select top 3 [emp_id] from [Emp] where [emp_id] not in ( select top 3 [emp_id] from [Emp] group by [emp_id]) group by [emp_id]", byEmp.ToSql());
-            configer.Dialect = new MssqlDialect();
-            Assert.Equal("select top 3 [emp_id] from [Emp] where [emp_id] not in ( select top 3 [emp_id] from [Emp] group by [emp_id] ) group by [emp_id]", byEmp.ToSql());
 
             configer.Dialect = new MssqlDialect();
+            Assert.Equal("select top 3 [emp_id] from [Emp] where [emp_id] not in ( select top 3 [emp_id] from [Emp] group by [emp_id] ) group by [emp_id]", byEmp.ToSql());
             Criterion pairs = session.CreateCriterion("Pair").AddOrder(Order.Desc("C")).AddOrder(Order.Asc("A"));
             pairs.SetPaging(3).SetCurrentPage(2);
             Assert.Equal("select top 3 * from (select top 4 *,[c] as [tmp_order_colummn0],[a] as [tmp_order_colummn1] from [Pair]   order by [c] asc,[a] desc) as [tmp]"

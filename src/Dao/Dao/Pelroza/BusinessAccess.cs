@@ -455,11 +455,6 @@ namespace Pelroza
                     Type idGeneratorType = field.IdGenerator.GetType();
                     if(idGeneratorType==typeof(IdentityGenenator))
                     {
-                        if(isTransaction == false)
-                        {
-                            this.Session.StartTransaction();
-                            isTransaction = true;
-                        }
                         object idSeqObj = this.Session.GetCellData(dialect.GetIdentityValueSql(insertion,field.FieldName));
                         if(idSeqObj==null)
                         {

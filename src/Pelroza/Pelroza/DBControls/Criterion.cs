@@ -485,10 +485,10 @@ namespace Pelroza.DBControls
             if (pagingStruct != null)
             {
                 SqlQueryStruct queryStruct = GetSqlQueryStruct();
-                string totalSql = "select count(*) as tmp_count from " + queryStruct.From + (queryStruct.Where == "" ? "" : " where " + queryStruct.Where) + (queryStruct.Group == "" ? "" : " " + queryStruct.Group);
+                string totalSql = "select count(*) as tmp_count from " + queryStruct.From + (queryStruct.Where == "" ? "" : " where " + queryStruct.Where);
                 if (queryStruct.Group != "")
                 {
-                    totalSql = "select count(*) from (" + totalSql + ") tmp_group_count";
+                    totalSql = "select count(*) from (" + totalSql + " " + queryStruct.Group + ") tmp_group_count";
                 }
                 pagingStruct.TotalRecords=DataConverter.To<long>(session.GetCellData(totalSql));
                 if (Session.IsExistError)
