@@ -636,8 +636,8 @@ namespace Pelroza
                     if(assValue!=null)
                     {
                         Business assBiz = (Business)assValue;
-                        BusinessAccess ba1 = this.configer.CreateBusinessAccess(foreignKey.Type);
-                        ba1.saveMe(assBiz);
+                        BusinessAccess assAccess = this.configer.CreateBusinessAccess(foreignKey.Type);
+                        assAccess.saveMe(assBiz);
                         TypeChecker.SetPropertyValue(biz,foreignKey.Key,TypeChecker.GetPropertyValue(assBiz,foreignKey.TargetKey));
                     }
                 }
@@ -649,11 +649,11 @@ namespace Pelroza
                     if(assValue!=null)
                     {
                         Business[] assBizs = (Business[])assValue;
-                        BusinessAccess ba1 = this.configer.CreateBusinessAccess(foreignKey.Type);
+                        BusinessAccess assAccess = this.configer.CreateBusinessAccess(foreignKey.Type);
                         foreach(Business assBiz in assBizs)
                         {
                             TypeChecker.SetPropertyValue(assBiz, foreignKey.TargetKey, TypeChecker.GetPropertyValue(biz, foreignKey.Key));
-                            ba1.saveMe(assBiz);
+                            assAccess.saveMe(assBiz);
                         }
                     }
                 }
@@ -795,7 +795,7 @@ namespace Pelroza
                     {
                         continue;
                     }
-                    Updation updateStatement = this.Session.CreateUpdation(tableClassName);
+                    Updation updation = this.Session.CreateUpdation(tableClassName);
                     
                     Deletion deletion = this.Session.CreateDeletion(tableClassName);
                     deletion.Criterion.AddExpression(Restrictions.InRange(tableMap.GetFirstPrimaryKey().PropertyName,tableIds.ToArray()));
@@ -810,17 +810,17 @@ namespace Pelroza
                     }
                     else
                     {
-                        foreach(KeyValuePair<string,ForeignKey> pair1 in tableMap.ManyToOnes)
+                        foreach(KeyValuePair<string,ForeignKey> manyToOnePair in tableMap.ManyToOnes)
                         {
-                            ForeignKey manyToOne = pair1.Value;
+                            ForeignKey manyToOne = manyToOnePair.Value;
                             if(!delTableDependencyRelated.ContainsKey(manyToOne.Type) &&delTableIds.ContainsKey(manyToOne.Type))
                             {
-                                updateStatement.ValueSpecials.Add(ValueSpecial.SetNull(manyToOne.Key)) ;
+                                updation.ValueSpecials.Add(ValueSpecial.SetNull(manyToOne.Key)) ;
                             }
                         }
-                        updateStatement.SetCriterion(deletion.Criterion);
+                        updation.SetCriterion(deletion.Criterion);
                         IDataParameter[] parameters = null;
-                        string updateSql = updateStatement.ToSql(ref parameters);
+                        string updateSql = updation.ToSql(ref parameters);
                         if(updateSql!="")
                         {
                             updateStatements.Add(updateSql);

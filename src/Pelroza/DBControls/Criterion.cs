@@ -240,7 +240,7 @@ namespace Pelroza.DBControls
         /// <returns>The created Relation</returns>
         public Relation AddInnerJoinRelation(Criterion criterion)
         {
-            Relation result = Relation.innerJoin(this, criterion);
+            Relation result = Relation.InnerJoin(this, criterion);
             relations.Add(result);
             return result;
         }
@@ -450,34 +450,34 @@ namespace Pelroza.DBControls
         /// <returns></returns>
         public SqlQueryStruct GetSqlQueryStruct()
         {
-            string Select = GetSelectSection();
-            string FromPrefix = "";
-            string From = GetFromSection();
-            string Where = GetWhereSection();
-            string Order = GetOrderSection();
-            string Group = GetGroupSection();
+            string select = GetSelectSection();
+            string fromPrefix = "";
+            string from = GetFromSection();
+            string where = GetWhereSection();
+            string order = GetOrderSection();
+            string group = GetGroupSection();
 
             foreach (var item in relations)
             {
                 if (item.Criterion.groupSection!=null)
                 {
-                    Group = item.Criterion.GetGroupSection();
+                    group = item.Criterion.GetGroupSection();
                 }
-                Select += "," + item.Criterion.GetSelectSection();
-                FromPrefix += "(";
-                From += " " + item.ToFromSql();
+                select += "," + item.Criterion.GetSelectSection();
+                fromPrefix += "(";
+                from += " " + item.ToFromSql();
                 var itemWhere = item.Criterion.GetWhereSection();
                 if (itemWhere != "")
                 {
-                    Where = Where != "" ? Where + " and " + itemWhere : Where + itemWhere;
+                    where = where != "" ? where + " and " + itemWhere : where + itemWhere;
                 }
                 var itemOrder = item.Criterion.GetOrderSection();
                 if (itemOrder != "")
                 {
-                    Order = Order != "" ? Order + "," + itemOrder : Order + itemOrder;
+                    order = order != "" ? order + "," + itemOrder : order + itemOrder;
                 }
             }
-            return new SqlQueryStruct(Select, FromPrefix + From, Where, Order,Group);
+            return new SqlQueryStruct(select, fromPrefix + from, where, order,group);
         }
 
         public string ToSql()

@@ -64,7 +64,7 @@ namespace Pelroza.DBControls
 
         public string ToSql(Business business,ref IDataParameter[] dataParameters)
         {
-            List<IDataParameter> dataParamers = new List<IDataParameter>();
+            List<IDataParameter> parameterList = new List<IDataParameter>();
 
             Configer configer = session.SessionFactory.Configer;
             Mapping.Mapping mapping = configer.GetMap(className);
@@ -92,7 +92,7 @@ namespace Pelroza.DBControls
                             || vs.ValueExpression.GetType() == typeof(string))
                         {
                             valueExpression = dialect.GetParamerterPrefix() + vs.PropertyName;
-                            dataParamers.Add(session.GetParameter(
+                            parameterList.Add(session.GetParameter(
                                 mapping.GetField(vs.PropertyName),
                                 vs.ValueExpression));
                         }
@@ -111,7 +111,7 @@ namespace Pelroza.DBControls
                         {
                             if (!hasChanged(business, field.FieldName, pvalue))
                                 continue;
-                            dataParamers.Add(session.GetParameter(pair.Value, pvalue));
+                            parameterList.Add(session.GetParameter(pair.Value, pvalue));
                             valueExpression = Dialect.GetParamerterPrefix() + pair.Value.PropertyName;
                         }
                         else
@@ -138,7 +138,7 @@ namespace Pelroza.DBControls
 
             sql = "update " + dialect.TableFormat(mapping.TableName) + " set " + sql;
 
-            dataParameters = dataParamers.ToArray();
+            dataParameters = parameterList.ToArray();
 
             /////////////// where
             if (criterion != null)

@@ -8,7 +8,7 @@ namespace Pelroza.Mapping
     public static class DataConverter
     {
         #region Empty Const Value
-        const bool boolEmpry = false;
+        const bool boolEmpty = false;
         const int intEmpty = 0;
         const double doubleEmpty = 0;
         const decimal decimalEmpty = 0;
@@ -27,7 +27,7 @@ namespace Pelroza.Mapping
         {
             if (typeof(T) == typeof(bool))
             {
-                return boolEmpry;
+                return boolEmpty;
             }
             if (typeof(T) == typeof(int))
             {
@@ -82,7 +82,7 @@ namespace Pelroza.Mapping
             Type type = obj.GetType();
             if (type == typeof(bool))
             {
-                return obj.Equals(boolEmpry);
+                return obj.Equals(boolEmpty);
             }
             if (type == typeof(int))
             {

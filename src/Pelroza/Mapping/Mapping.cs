@@ -147,7 +147,7 @@ namespace Pelroza.Mapping
                 tableName = doc.GetElementsByTagName("class")[0].Attributes["table"].Value;
                 if (tableName == "")
                     throw new Exceptions.MappingException(
-                        String.Format(Pelroza.Properties.Resources.MappingLoadNoneTableNaame, filePath));
+                        String.Format(Pelroza.Properties.Resources.MappingLoadNoneTableName, filePath));
 
 
                 XmlNodeList nodeids = doc.GetElementsByTagName("id");

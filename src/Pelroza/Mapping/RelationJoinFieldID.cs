@@ -42,9 +42,9 @@ namespace Pelroza.Mapping
         private string oneClassName = "";
         private string oneKeyName = "";
 
-        public RelationJoinFieldID(string manyKeyName, string oneClassName, string oneKeyName)
+        public RelationJoinFieldID(string manyObjName, string oneClassName, string oneKeyName)
         {
-            this.manyObjName = manyKeyName;
+            this.manyObjName = manyObjName;
             this.oneClassName = oneClassName;
             this.oneKeyName = oneKeyName;
         }

@@ -131,9 +131,9 @@ namespace Pelroza.Properties {
         /// <summary>
         ///   Looks up a localized string similar to TableName is null when load mapping.
         /// </summary>
-        internal static string MappingLoadNoneTableNaame {
+        internal static string MappingLoadNoneTableName {
             get {
-                return ResourceManager.GetString("MappingLoadNoneTableNaame", resourceCulture);
+                return ResourceManager.GetString("MappingLoadNoneTableName", resourceCulture);
             }
         }
         

@@ -4,26 +4,26 @@ namespace Pelroza.SessionFactories
 {
     public class MssqlSessionFactory: SessionFactory
     {
-        private SqlConnectionStringBuilder cnstr = new SqlConnectionStringBuilder();
+        private SqlConnectionStringBuilder connectionStringBuilder = new SqlConnectionStringBuilder();
 
         internal MssqlSessionFactory(string dataSource,string db, bool isIntegratedSecurity, string uid,string pwd)
         {
-            this.cnstr.DataSource = dataSource;
-            this.cnstr.InitialCatalog = db;
+            this.connectionStringBuilder.DataSource = dataSource;
+            this.connectionStringBuilder.InitialCatalog = db;
             if (isIntegratedSecurity)
             {
-                this.cnstr.IntegratedSecurity = isIntegratedSecurity;
+                this.connectionStringBuilder.IntegratedSecurity = isIntegratedSecurity;
             }
             else
             {
-                this.cnstr.UserID = uid;
-                this.cnstr.Password = pwd;
+                this.connectionStringBuilder.UserID = uid;
+                this.connectionStringBuilder.Password = pwd;
             }
         }
        
         protected override Sessions.Session CreateSession()
         {
-            return new Sessions.MssqlSession(this, this.cnstr.ToString());
+            return new Sessions.MssqlSession(this, this.connectionStringBuilder.ToString());
         }        
     }
 }

@@ -14,7 +14,7 @@ namespace Pelroza.SessionFactories
     {
         #region Fields
 
-        private string dataSouece = "";
+        private string dataSource = "";
         private string user = "";
         private string password = "";
 
@@ -24,7 +24,7 @@ namespace Pelroza.SessionFactories
 
         internal OracleSessionFactory(string DataSource, string UserID, string Password)
         {
-            this.dataSouece = DataSource;
+            this.dataSource = DataSource;
             this.user = UserID;
             this.password = Password;
         }
@@ -33,12 +33,12 @@ namespace Pelroza.SessionFactories
 
         protected override Session CreateSession()
         {
-            OracleConnectionStringBuilder cstr = new OracleConnectionStringBuilder();
-            cstr.DataSource = dataSouece;
-            cstr.UserID = user;
-            cstr.Password = password;
+            OracleConnectionStringBuilder connectionStringBuilder = new OracleConnectionStringBuilder();
+            connectionStringBuilder.DataSource = dataSource;
+            connectionStringBuilder.UserID = user;
+            connectionStringBuilder.Password = password;
 
-            OracleSession session = new OracleSession(this, cstr);
+            OracleSession session = new OracleSession(this, connectionStringBuilder);
             return session;
         }
     }

@@ -31,16 +31,16 @@ namespace Pelroza.SessionFactories
         /// <returns></returns>
         public Session GetSession()
         {
-            object SessionData = Thread.GetData(Thread.GetNamedDataSlot(InstanceID));
-            if (SessionData == null)
+            object sessionData = Thread.GetData(Thread.GetNamedDataSlot(InstanceID));
+            if (sessionData == null)
             {
-                Session d = CreateSession();
-                Thread.SetData(Thread.GetNamedDataSlot(InstanceID), d);
-                return d;
+                Session session = CreateSession();
+                Thread.SetData(Thread.GetNamedDataSlot(InstanceID), session);
+                return session;
             }
             else
             {
-                return (Session)SessionData;
+                return (Session)sessionData;
             }
         }
 

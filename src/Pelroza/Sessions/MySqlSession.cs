@@ -23,20 +23,20 @@ namespace Pelroza.Sessions
 
         public override IDbConnection GetConnection()
         {
-            object oCstrBuilder = mySqlAdoAssembly.CreateInstance(@"MySql.Data.MySqlClient.MySqlConnectionStringBuilder");
-            Type connectionType = oCstrBuilder.GetType();
-            connectionType.GetProperty("Server").SetValue(
-                oCstrBuilder, cnStringArr[0],null);
-            connectionType.GetProperty("Database").SetValue(
-                oCstrBuilder, cnStringArr[1], null);
-            connectionType.GetProperty("UserID").SetValue(
-                oCstrBuilder, cnStringArr[2], null);
-            connectionType.GetProperty("Password").SetValue(
-                oCstrBuilder, cnStringArr[3], null);
+            object connectionStringBuilder = mySqlAdoAssembly.CreateInstance(@"MySql.Data.MySqlClient.MySqlConnectionStringBuilder");
+            Type builderType = connectionStringBuilder.GetType();
+            builderType.GetProperty("Server").SetValue(
+                connectionStringBuilder, cnStringArr[0],null);
+            builderType.GetProperty("Database").SetValue(
+                connectionStringBuilder, cnStringArr[1], null);
+            builderType.GetProperty("UserID").SetValue(
+                connectionStringBuilder, cnStringArr[2], null);
+            builderType.GetProperty("Password").SetValue(
+                connectionStringBuilder, cnStringArr[3], null);
 
             return (IDbConnection)mySqlAdoAssembly.CreateInstance(@"MySql.Data.MySqlClient.MySqlConnection",
                 false, BindingFlags.CreateInstance, null,
-                new object[] { oCstrBuilder.ToString() }, null, null);
+                new object[] { connectionStringBuilder.ToString() }, null, null);
         }
 
         public override IDbCommand GetCommand(string sql, IDbConnection icn)

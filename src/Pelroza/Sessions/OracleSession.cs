@@ -14,10 +14,10 @@ namespace Pelroza.Sessions
         private OracleSession()
         { }
 
-        internal OracleSession(OracleSessionFactory sf, OracleConnectionStringBuilder cnstr)
+        internal OracleSession(OracleSessionFactory sessionFactory, OracleConnectionStringBuilder connectionStringBuilder)
         {
-            this.SessionFactory = sf;
-            this.connectionStringBuilder = cnstr;
+            this.SessionFactory = sessionFactory;
+            this.connectionStringBuilder = connectionStringBuilder;
         }
 
         public override IDbConnection GetConnection()

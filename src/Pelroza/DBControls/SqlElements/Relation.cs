@@ -129,7 +129,7 @@ namespace Pelroza.DBControls.SqlElements
             return new Relation(leftCriterion, rightCriterion, "left join");
         }
 
-        internal static Relation innerJoin(Criterion leftCriterion, Criterion rightCriterion)
+        internal static Relation InnerJoin(Criterion leftCriterion, Criterion rightCriterion)
         {
             return new Relation(leftCriterion, rightCriterion, "inner join");
         }
