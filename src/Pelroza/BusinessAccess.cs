@@ -162,15 +162,14 @@ namespace Pelroza
                 {
                     RelationJoinFieldID row=RowIDs[fieldName.ToLower()];
                     Pelroza.Mapping.Mapping tableMap = this.configer.GetMap(row.OneClassName);
-                    object oneBizObj = (Business)TypeChecker.GetPropertyValue(biz,this.Map.GetManyToOne(row.ManyObjName).PropertyName);
-                    if(oneBizObj==null)
+                    Business oneObj = (Business)TypeChecker.GetPropertyValue(biz,this.Map.GetManyToOne(row.ManyObjName).PropertyName);
+                    if(oneObj==null)
                     {
-                        oneBizObj = this.configer.CreateBusiness(tableMap.BusinessName);
-                        TypeChecker.SetPropertyValue(biz,this.Map.GetManyToOne(row.ManyObjName).PropertyName,oneBizObj);
+                        oneObj = this.configer.CreateBusiness(tableMap.BusinessName);
+                        TypeChecker.SetPropertyValue(biz,this.Map.GetManyToOne(row.ManyObjName).PropertyName,oneObj);
                     }
-                    Business oneObj = (Business)oneBizObj;
                     TypeChecker.SetPropertyValue(oneObj,tableMap.GetField(row.OneKeyName).PropertyName,fieldValue);
-                    oneObj.DataFieldValues[this.configer.GetMap(row.OneClassName).GetField(row.OneKeyName).FieldName.ToLower()] = fieldValue;
+                    oneObj.DataFieldValues[tableMap.GetField(row.OneKeyName).FieldName.ToLower()] = fieldValue;
                 }
                 else if(this.Map.IsFieldExistByFieldName(fieldName))
                 {
@@ -208,7 +207,6 @@ namespace Pelroza
                 {
                     foreach(KeyValuePair<string,ForeignKey> pair in this.Map.ManyToOnes)
                     {
-                        string propertyName = pair.Value.PropertyName;
                         ForeignKey foreignKey = pair.Value;
                         Pelroza.DBControls.Criterion joinCriterion = this.Session.CreateCriterion(foreignKey.Type);
                         aliasNO ++;
@@ -222,14 +220,12 @@ namespace Pelroza
                     }
                 }
                 string sql = criterion.ToSql() ;
-                DataTable dataTable = null;
-                dataTable = this.Session.GetListData(sql);
+                DataTable dataTable = this.Session.GetListData(sql);
                 if(dataTable==null||dataTable.Rows.Count<=0)
                 {
                     return null;
                 }
-                Business obj = this.CreateBusiness(dataTable.Rows[0],relationIDs);
-                return (T)obj;
+                return (T)this.CreateBusiness(dataTable.Rows[0],relationIDs);
             }
             catch(Exception ex)
             {
@@ -250,8 +246,7 @@ namespace Pelroza
             try
             {
                 string sql = this.criterion.ToSql() ;
-                DataTable dataTable = null;
-                dataTable = this.Session.GetListData(sql) ;
+                DataTable dataTable = this.Session.GetListData(sql) ;
                 if(dataTable==null)
                 {
                     return null;
@@ -294,7 +289,6 @@ namespace Pelroza
                 int aliasNO = 0;
                 foreach(KeyValuePair<string,ForeignKey> pair in this.Map.ManyToOnes)
                 {
-                    string propertyName = pair.Value.PropertyName;
                     ForeignKey foreignKey = pair.Value;
                     Pelroza.DBControls.Criterion joinCriterion = this.Session.CreateCriterion(foreignKey.Type);
                     aliasNO ++;
@@ -585,8 +579,7 @@ namespace Pelroza
                     object value = TypeChecker.GetPropertyValue(biz,field.PropertyName);
                     criterion.AddExpression(Restrictions.EQ(field.PropertyName,value));
                 }
-                int count = (int)DataConverter.To<int>(this.Session.GetCellData(criterion.ToSql()));
-                return count;
+                return DataConverter.To<int>(this.Session.GetCellData(criterion.ToSql()));
             }
             catch(Exception ex)
             {
@@ -692,7 +685,7 @@ namespace Pelroza
                     criterion.AddExpression(Restrictions.EQ(primaryKeyPropertyName,primaryKeyValue)) ;
                 }
                 string sql = deletion.ToSql();
-                return (this.Session.Excute(sql)>=0?true:false);
+                return this.Session.Excute(sql)>=0;
             }
             catch(Exception ex)
             {

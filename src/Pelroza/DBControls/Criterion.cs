@@ -334,8 +334,7 @@ namespace Pelroza.DBControls
             {
                 return true;
             }
-            var parent = relationParent;
-            if (parent != null && parent.groupSection != null)
+            if (relationParent != null && relationParent.groupSection != null)
             {
                 return true;
             }
@@ -495,10 +494,9 @@ namespace Pelroza.DBControls
                 {
                     return "";
                 }
-                pagingStruct.TotalPages = (int)Math.Ceiling((double)pagingStruct.TotalRecords / (double)pagingStruct.PageSize);
+                pagingStruct.TotalPages = (int)Math.Ceiling((double)pagingStruct.TotalRecords / pagingStruct.PageSize);
             }
-            string strSql = Dialect.GetQuerySql(this);
-            return strSql;
+            return Dialect.GetQuerySql(this);
         }
     }
 }

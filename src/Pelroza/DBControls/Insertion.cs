@@ -42,7 +42,6 @@ namespace Pelroza.DBControls
             Mapping.Mapping mapping = Session.SessionFactory.Configer.GetMap(className);
 
             Pelroza.DaoDialects.IDaoDialect dialect = session.SessionFactory.Configer.Dialect;
-            Type bizType = business.GetType();
 
             foreach (KeyValuePair<string, Mapping.Field> pair in mapping.Fields)
             {

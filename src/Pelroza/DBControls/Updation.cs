@@ -76,7 +76,6 @@ namespace Pelroza.DBControls
                 string propertyName = pair.Value.PropertyName;
                 Mapping.Field field = pair.Value;
 
-                Type s = Mapping.TypeChecker.GetPropertyType(business, propertyName);
                 object pvalue = Mapping.TypeChecker.GetPropertyValue(business, propertyName);
                 if (!mapping.IsPrimaryKeyExist(propertyName))
                 {

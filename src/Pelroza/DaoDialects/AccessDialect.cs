@@ -121,8 +121,7 @@ namespace Pelroza.DaoDialects
               
                 foreach (Relation r in criterion.Relations)
                 {
-                    Criterion newC=r.Criterion;
-                    this.GetQuerySql_FormatCriterionOrders(newC, ref orderFlag, ref newOrderFieldStr, ref newOrderStr, ref combineOrderStr);
+                    this.GetQuerySql_FormatCriterionOrders(r.Criterion, ref orderFlag, ref newOrderFieldStr, ref newOrderStr, ref combineOrderStr);
                 }
 
                 newOrderStr = newOrderStr != "" ? newOrderStr.Substring(1) : "";

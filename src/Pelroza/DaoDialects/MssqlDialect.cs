@@ -102,8 +102,7 @@ namespace Pelroza.DaoDialects
                     GetQuerySql_FormatCriterionOrders(criterion, ref orderFlag, ref newOrderSelectStr, ref orderStr, ref combineOrderByStr);
                     foreach (Relation relation in criterion.Relations)
                     {
-                        Criterion rcriterion = relation.Criterion;
-                        GetQuerySql_FormatCriterionOrders(rcriterion, ref orderFlag, ref newOrderSelectStr, ref orderStr, ref combineOrderByStr);
+                        GetQuerySql_FormatCriterionOrders(relation.Criterion, ref orderFlag, ref newOrderSelectStr, ref orderStr, ref combineOrderByStr);
                     }
                     
                     orderStr = orderStr != "" ? orderStr.Substring(1) : "";

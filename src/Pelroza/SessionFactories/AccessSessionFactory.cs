@@ -34,8 +34,7 @@ namespace Pelroza.SessionFactories
 
         protected override Session CreateSession()
         {
-            AccessSession session = new AccessSession(this, connectionString);
-            return session;
+            return new AccessSession(this, connectionString);
         }
     }
 }

@@ -38,8 +38,7 @@ namespace Pelroza.SessionFactories
             connectionStringBuilder.UserID = user;
             connectionStringBuilder.Password = password;
 
-            OracleSession session = new OracleSession(this, connectionStringBuilder);
-            return session;
+            return new OracleSession(this, connectionStringBuilder);
         }
     }
 }

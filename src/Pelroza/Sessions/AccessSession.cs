@@ -60,8 +60,7 @@ namespace Pelroza.Sessions
         /// <returns>IDataParameter参数接口</returns>
         public override IDataParameter GetParameter(Field field, object value)
         {
-            IDataParameter param = new OleDbParameter(field.PropertyName, value);
-            return param;
+            return new OleDbParameter(field.PropertyName, value);
         }
 
     }

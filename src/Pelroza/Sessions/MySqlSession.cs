@@ -55,10 +55,9 @@ namespace Pelroza.Sessions
 
         public override IDataParameter GetParameter(Field field, object value)
         {
-            IDataParameter dataParameter = (IDataParameter)mySqlAdoAssembly.CreateInstance(@"MySql.Data.MySqlClient.MySqlParameter",
+            return (IDataParameter)mySqlAdoAssembly.CreateInstance(@"MySql.Data.MySqlClient.MySqlParameter",
                 false, BindingFlags.CreateInstance, null,
                 new object[] { "?" + field.PropertyName, value }, null, null);
-            return dataParameter;
         }
     }
 }

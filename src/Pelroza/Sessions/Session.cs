@@ -356,8 +356,7 @@ namespace Pelroza.Sessions
                     icmd.Transaction = itransaction;
                 }
                 openConnection();
-                int returnValue = icmd.ExecuteNonQuery();
-                return returnValue;
+                return icmd.ExecuteNonQuery();
             }
             catch (Exception ex)
             {

@@ -50,7 +50,6 @@ namespace Pelroza.DBControls.SqlElements
         /// <returns></returns>
         public string ToSql(Criterion Criterion)
         {
-            var dialect = Criterion.Dialect;
             string result = propertyExpression.GetPropertyExpression(Criterion);
             if (nickName!="")
             {

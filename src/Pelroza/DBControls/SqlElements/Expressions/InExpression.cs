@@ -30,17 +30,14 @@ namespace Pelroza.DBControls.SqlElements.Expressions
 
         public override string GetSql(Criterion criterion)
         {
-            Pelroza.Mapping.Mapping propertyMap = criterion.Map;
-            IDaoDialect dialect = criterion.Dialect;
             targetCriterion.ResetOrders();
             targetCriterion.ResetProjections();
             targetCriterion.ResetRelations();
 
             targetCriterion.AddProjection(Projection.Add(targetPropertyExpression));
-            string in_sql = GetPropertyExpression(criterion) + ( isNotIn ? " not" : "" )
+            return GetPropertyExpression(criterion) + ( isNotIn ? " not" : "" )
                 + " in ( "
                  + targetCriterion.ToSql() + ")";
-            return in_sql;
         }
     }
 }
