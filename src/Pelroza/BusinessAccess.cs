@@ -212,7 +212,7 @@ namespace Pelroza
                         aliasNO ++;
                         foreach(KeyValuePair<string,Field> joinPair in this.configer.GetMap(foreignKey.Type).Fields)
                         {
-                            string alias = "fk___"+ relationIDs.Count.ToString();
+                            string alias = RelationJoinFieldID.relationJoinPrefix + relationIDs.Count.ToString();
                             relationIDs[alias.ToLower()] = new RelationJoinFieldID(foreignKey.PropertyName,foreignKey.Type,joinPair.Value.PropertyName);
                             joinCriterion.AddProjection(Projection.Add(joinPair.Value.PropertyName).AS(alias));
                         }
@@ -295,7 +295,7 @@ namespace Pelroza
                     foreach(KeyValuePair<string,Field> joinPair in this.configer.GetMap(foreignKey.Type).Fields)
                     {
                         Field field = joinPair.Value;
-                        string alias = "fk___"+ relationIDs.Count.ToString();
+                        string alias = RelationJoinFieldID.relationJoinPrefix + relationIDs.Count.ToString();
                         relationIDs[alias.ToLower()] = new RelationJoinFieldID(foreignKey.PropertyName,foreignKey.Type,field.PropertyName);
                         joinCriterion.AddProjection(Projection.Add(field.PropertyName).AS(alias));
                     }

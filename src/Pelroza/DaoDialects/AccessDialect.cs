@@ -64,7 +64,7 @@ namespace Pelroza.DaoDialects
 
             foreach (Order order in criterion.Orders)
             {
-                newOrder = order.OrderType == "asc" ? Order.Desc(order.PropertyExpression) : Order.Asc(order.PropertyExpression);
+                newOrder = order.OrderType == Order.AscString ? Order.Desc(order.PropertyExpression) : Order.Asc(order.PropertyExpression);
                 newOrdersStr += "," + newOrder.ToSql(criterion);
 
                 newOrderField = "[tmp_order_colummn" + (orderFlag).ToString() + "]";

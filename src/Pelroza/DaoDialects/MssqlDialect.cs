@@ -65,7 +65,7 @@ namespace Pelroza.DaoDialects
         {
             foreach (Order order in criterion.Orders)
             {
-                Order newOrder = order.OrderType == "asc" ? Order.Desc(order.PropertyExpression) : Order.Asc(order.PropertyExpression);
+                Order newOrder = order.OrderType == Order.AscString ? Order.Desc(order.PropertyExpression) : Order.Asc(order.PropertyExpression);
                 newOrdersStr += "," + newOrder.ToSql(criterion);
                 string newOrderPropertyAlias = "[tmp_order_colummn" + orderFlag.ToString() + "]";
                 orderFlag++;
