@@ -11,7 +11,7 @@ namespace Pelroza.DaoDialects
     /// <summary>
     /// Mssql数据库方言
     /// </summary>
-    public partial class MssqlDialect : IDaoDialect
+    public class MssqlDialect : IDaoDialect
     {
 
         #region Format
@@ -123,8 +123,8 @@ namespace Pelroza.DaoDialects
                 }
                 else
                 {
-                    Field pkFiled = criterion.Map.GetFirstPrimaryKey();
-                    string pkName = criterion.GetPrefix() + criterion.Dialect.FieldFormat(pkFiled.FieldName);
+                    Field pkField = criterion.Map.GetFirstPrimaryKey();
+                    string pkName = criterion.GetPrefix() + criterion.Dialect.FieldFormat(pkField.FieldName);
                     string groupStr = sqlQueryStruct.Group == "" ? "" : " " + sqlQueryStruct.Group;
 
                     string sql = String.Format("select top {0} {1} from {2}", paging.PageSize.ToString(), sqlQueryStruct.Select, sqlQueryStruct.From);

@@ -11,7 +11,7 @@ namespace Pelroza.DaoDialects
     /// <summary>
     /// Sqlite3的数据库方言
     /// </summary>
-    public partial class Sqlite3Dialect : IDaoDialect
+    public class Sqlite3Dialect : IDaoDialect
     {
         #region Format
 

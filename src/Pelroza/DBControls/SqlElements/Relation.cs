@@ -55,19 +55,19 @@ namespace Pelroza.DBControls.SqlElements
 
         private Relation() { }
 
-        private Relation(Criterion leftCriterion, Criterion rigthCriterion, string joinType)
+        private Relation(Criterion leftCriterion, Criterion rightCriterion, string joinType)
         {
-            rigthCriterion.RelationParent = leftCriterion;
-            criterion = rigthCriterion;
+            rightCriterion.RelationParent = leftCriterion;
+            criterion = rightCriterion;
             this.joinType = joinType;
 
             this.leftCondition = leftCriterion.Session.CreateCriterion(leftCriterion.ClassName);
             this.leftCondition.RelationParent = leftCondition;
             this.leftCondition.AS(leftCriterion.NickName);
             
-            this.rightCondition = criterion.Session.CreateCriterion(rigthCriterion.ClassName);
-            this.rightCondition.RelationParent = rigthCriterion;
-            this.rightCondition.AS(rigthCriterion.NickName);
+            this.rightCondition = criterion.Session.CreateCriterion(rightCriterion.ClassName);
+            this.rightCondition.RelationParent = rightCriterion;
+            this.rightCondition.AS(rightCriterion.NickName);
         }
         
         /// <summary>
@@ -92,8 +92,8 @@ namespace Pelroza.DBControls.SqlElements
             foreach (RelationKeyPair kp in keyPairs)
             {
                 string leftKeyField = leftCriterion.GetPrefix() + dialect.FieldFormat(leftCriterion.GetFieldName(kp.LeftKey));
-                string rigthKeyField = criterion.GetPrefix() + dialect.FieldFormat(criterion.GetFieldName(kp.RightKey));
-                relationSql += " and " + leftKeyField + "=" + rigthKeyField;
+                string rightKeyField = criterion.GetPrefix() + dialect.FieldFormat(criterion.GetFieldName(kp.RightKey));
+                relationSql += " and " + leftKeyField + "=" + rightKeyField;
             }
             string leftWhere = leftCondition.GetWhereSection();
             string rightWhere = rightCondition.GetWhereSection();
