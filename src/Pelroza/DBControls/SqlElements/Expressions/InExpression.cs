@@ -1,5 +1,3 @@
-using Pelroza.DaoDialects;
-
 namespace Pelroza.DBControls.SqlElements.Expressions
 {
     internal class InExpression : Expression
