@@ -215,7 +215,7 @@ namespace Pelroza
                 throw new Exception(mapFilesDir + " is not exists!");
             }
             Type[] types = businessAssembly.GetTypes();
-            Regex regex = new Regex("^" + businessNamespace + ".");
+            Regex regex = new Regex("^" + Regex.Escape(businessNamespace + "."));
             foreach (Type type in types)
             {
                 if (regex.IsMatch(type.FullName))
@@ -235,7 +235,7 @@ namespace Pelroza
             string resourceBaseName = callingAssembly.FullName.Split(new char[] { ',' })[0] + ".Properties.Resources";
             ResourceManager resourceManager = new ResourceManager(resourceBaseName, callingAssembly);
             Type[] types = businessAssembly.GetTypes();
-            Regex regex = new Regex("^" + businessNamespace + ".");
+            Regex regex = new Regex("^" + Regex.Escape(businessNamespace + "."));
             foreach (Type type in types)
             {
                 if (regex.IsMatch(type.FullName))

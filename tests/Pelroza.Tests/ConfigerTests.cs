@@ -33,6 +33,7 @@ namespace Pelroza.Tests
             string deptFile = Path.Combine(dir, "dept.xml");
             File.WriteAllText(deptFile, Maps.Dept);
             File.WriteAllText(Path.Combine(dir, "Pelroza_Tests_Biz_Item_mapping.xml"), Maps.Item);
+            File.WriteAllText(Path.Combine(dir, "Pelroza_Tests_BizArchive_OldItem_mapping.xml"), Maps.Item);
 
             configer.AddMapping(Maps.Namespace, "Dept", "DeptAccess", deptFile);
             configer.AddMappingByXml(Maps.Namespace, "Emp", "EmpAccess", Maps.Emp);

@@ -86,3 +86,11 @@ namespace Pelroza.Tests.Biz
 
     public class ItemAccess : TestAccess<Item> { public ItemAccess() : base("Item") { } }
 }
+
+namespace Pelroza.Tests.BizArchive
+{
+    /// <summary>
+    /// A class of another namespace whose name begins with the business namespace's.
+    /// </summary>
+    public class OldItem : Business { }
+}

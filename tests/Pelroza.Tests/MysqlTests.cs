@@ -48,6 +48,12 @@ namespace Pelroza.Tests
             emps.Criterion.AddOrder(Order.Desc("Id")).SetPaging(1).SetCurrentPage(2);
             Assert.Equal(boss.Id, emps.List().Single().Id);
             Assert.Equal(2, emps.Criterion.PagingStruct.TotalPages);
+            emps.ResetCriterion();
+            emps.Criterion.AddExpression(Restrictions.InRange("Id", new object[0]));
+            Assert.Empty(emps.List());
+            emps.ResetCriterion();
+            emps.Criterion.AddExpression(Restrictions.NotInRange("Id", new object[0]));
+            Assert.Equal(2, emps.List().Length);
 
             Assert.True(depts.DeleteCascade(dept), depts.LastError);
             Assert.Equal(0L, Convert.ToInt64(session.GetCellData("select count(*) from Emp")));

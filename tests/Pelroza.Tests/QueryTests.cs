@@ -80,6 +80,7 @@ namespace Pelroza.Tests
             Assert.Equal(new[] { 4 }, Ids(Restrictions.IsNull("Hired")));
             Assert.Equal(new[] { 1, 2, 3 }, Ids(Restrictions.IsNotNull("Hired")));
             Assert.Equal(new[] { 3, 4 }, Ids(Restrictions.Custom(Property.Format("{0} * 2 > 50", "Salary"))));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, Ids(Restrictions.Custom(Property.DirectFormat("{0} is null", new object[] { null }))));
 
             emps.ResetCriterion();
             emps.Criterion.AddOrder(Order.Desc("Salary"));

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using Pelroza.Sessions;
 using Xunit;
 
@@ -67,6 +68,13 @@ namespace Pelroza.Tests
             Assert.Null(session.GetCellData("select"));
             Count();
             Assert.False(session.IsExistError);
+
+            string dir = Path.Combine(Path.GetTempPath(), "pelroza-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Session gone = Configer.CreateForSqlite(null, Path.Combine(dir, "gone.db")).SessionFactory.GetSession();
+            Directory.Delete(dir, true);
+            Assert.Null(gone.GetCellData("select 1"));
+            Assert.Contains("unable to open", gone.LastError);
 
             Configer buffered = Db.Sqlite();
             buffered.SqlListBuffer = 2;

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.IO;
+using System.IO.Compression;
 using Pelroza.Tests.Biz;
 using Xunit;
 
@@ -62,6 +63,9 @@ namespace Pelroza.Tests
             Assert.NotEqual("", ui.LastError);
             Assert.Null(ui.ReadFile("/nonexistent/file"));
             Assert.Contains("/nonexistent/file", ui.LastError);
+            GZipStream unsized = new GZipStream(new MemoryStream(), CompressionMode.Decompress);
+            Assert.Null(ui.ReadStream(unsized));
+            Assert.False(unsized.CanRead);
         }
     }
 }

@@ -86,7 +86,7 @@ namespace Pelroza.Sessions
                     para = new SqlParameter(field.PropertyName, SqlDbType.NVarChar);
                     break;
                 case "sysname":
-                    para = new SqlParameter(field.PropertyName, SqlDbType.VarChar);
+                    para = new SqlParameter(field.PropertyName, SqlDbType.NVarChar);
                     break;
                 case "text":
                     para = new SqlParameter(field.PropertyName, SqlDbType.Text);

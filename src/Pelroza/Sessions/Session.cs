@@ -187,14 +187,10 @@ namespace Pelroza.Sessions
         /// </summary>
         protected void openConnection()
         {
-            try
+            if (icn.State == ConnectionState.Closed)
             {
-                if (icn.State == ConnectionState.Closed)
-                {
-                    icn.Open();
-                }
+                icn.Open();
             }
-            catch { }
         }
 
         /// <summary>

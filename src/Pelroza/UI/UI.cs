@@ -178,10 +178,12 @@ namespace Pelroza.UI
         {
             try
             {
-                BinaryReader reader = new BinaryReader(stream);
-                byte[] bytes = reader.ReadBytes((int)stream.Length);
-                stream.Close();
-                return bytes;
+                using (BinaryReader reader = new BinaryReader(stream))
+                {
+                    byte[] bytes = reader.ReadBytes((int)stream.Length);
+                    stream.Close();
+                    return bytes;
+                }
             }
             catch (Exception ee)
             {

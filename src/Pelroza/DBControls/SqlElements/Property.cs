@@ -111,8 +111,8 @@ namespace Pelroza.DBControls.SqlElements
             List<object> nPars = new List<object>();
             foreach (var par in parameters)
             {
-                var type = par.GetType();
-                if (type == typeof(Property) || type.BaseType == typeof(Property))
+                var type = par == null ? null : par.GetType();
+                if (type != null && (type == typeof(Property) || type.BaseType == typeof(Property)))
                 {
                     nPars.Add(((Property)par).GetPropertyExpression(criterion));
                 }

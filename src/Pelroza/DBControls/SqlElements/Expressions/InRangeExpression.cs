@@ -19,6 +19,10 @@ namespace Pelroza.DBControls.SqlElements.Expressions
 
         public override string GetSql(Criterion criterion)
         {
+            if (range.Length == 0)
+            {
+                return isNotIn ? "1 = 1" : "1 = 0";
+            }
             string rangeSql = GetPropertyExpression(criterion) + (isNotIn ? " not" : "" ) + " in (";
 
             string rangeValue = "";
