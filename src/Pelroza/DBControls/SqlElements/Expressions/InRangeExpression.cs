@@ -19,10 +19,6 @@ namespace Pelroza.DBControls.SqlElements.Expressions
 
         public override string GetSql(Criterion criterion)
         {
-            if (range.Length == 0)
-            {
-                return isNotIn ? "1 = 1" : "1 = 0";
-            }
             string rangeSql = GetPropertyExpression(criterion) + (isNotIn ? " not" : "" ) + " in (";
 
             string rangeValue = "";
@@ -31,7 +27,11 @@ namespace Pelroza.DBControls.SqlElements.Expressions
                 rangeValue += "," + criterion.Dialect.ValueFormat(rv);
             }
 
-            rangeValue = rangeValue == "" ? "" : rangeValue.Substring(1);
+            if (rangeValue == "")
+            {
+                return isNotIn ? "1 = 1" : "1 = 0";
+            }
+            rangeValue = rangeValue.Substring(1);
             rangeSql += rangeValue + ")";
 
             return rangeSql;
